@@ -202,8 +202,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
                     UseShellExecute = false,
                     RedirectStandardError = true,
                     RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    CreateNoWindow = true
+                    RedirectStandardOutput = true
                 }
             };
             p.Start();
