@@ -83,3 +83,30 @@ namespace CalviTor.Patch.Core.Client.Progresses
         public string Message;
     }
 }
+
+namespace CalviTor.Patch.Core.IO
+{
+    public interface IFileSystem
+    {
+        bool FileExists(string path);
+    }
+
+    public class FileSystem : IFileSystem
+    {
+        public bool FileExists(string path) => System.IO.File.Exists(path);
+    }
+
+    public static class FilesManager
+    {
+        /// <summary>The path with '/' as its separator and no trailing separator.</summary>
+        public static string SanitizePath(string path) => path.Replace('\\', '/').TrimEnd('/');
+    }
+}
+
+namespace CalviTor.Patch.Core.Utilities
+{
+    public static class VersionExtensions
+    {
+        public static bool IsLower(this Version version, Version other) => version < other;
+    }
+}

@@ -8,11 +8,17 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Each test starts in an empty scene, with its own saved data and the language at CH.</summary>
+/// <summary>Each test starts in an empty scene, with its own saved data, the language at CH and an
+/// empty install folder; the program's data folder is Install/Launcher/Launcher_Data.</summary>
 public abstract class EngineTest : IDisposable
 {
+    protected static readonly string Install = Path.Combine(Path.GetTempPath(), "launcher-tests-" + Environment.ProcessId, "install");
+
     protected EngineTest()
     {
+        if (Directory.Exists(Install)) Directory.Delete(Install, true);
+        Directory.CreateDirectory(Install);
+        Application.dataPath = Path.Combine(Install, "Launcher", "Launcher_Data");
         Application.persistentDataPath = Directory.CreateTempSubdirectory("launcher-prefs").FullName;
         Language.CurrentLanguage = LanguageType.CH;
         LanguageConfig.Reset();
