@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 
@@ -22,7 +23,18 @@ public class FunnyUpdater : IFunnyUpdateStep
             return;
         }
         context.StartStep(LauncherStepType.GameUpdaterDownload);
-        context.Progress.ProcessedBytes = context.Progress.TotalBytes = 0;
+        context.Progress.ProcessedBytes = 0;
+        context.Progress.TotalBytes = 0;
+        foreach (var patch in patches)
+        {
+            // Only the length is read; the body is left unread.
+            var request = FunnyDownloaderHelper.GetRequest(context.Settings.GetRemotePatchUrl(patch), null, null);
+            using (var response = FunnyDownloaderHelper.GetResponse(request))
+            {
+                context.Progress.TotalBytes += Math.Max(0, response.ContentLength);
+                request.Abort();
+            }
+        }
         for (var i = 0; i < patches.Count; i++)
         {
             var url = context.Settings.GetRemotePatchUrl(patches[i]);

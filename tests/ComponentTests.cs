@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -20,6 +19,7 @@ public abstract class EngineTest : IDisposable
         Directory.CreateDirectory(Install);
         Application.dataPath = Path.Combine(Install, "Launcher", "Launcher_Data");
         Application.persistentDataPath = Directory.CreateTempSubdirectory("launcher-prefs").FullName;
+        Application.quitRequested = false;
         Language.CurrentLanguage = LanguageType.CH;
         LanguageConfig.Reset();
         SceneManager.LoadScene(0);
@@ -32,12 +32,7 @@ public abstract class EngineTest : IDisposable
         PlayerLoop.RunFrame();
     }
 
-    /// <summary>Sets a serialized field, as the scene does.</summary>
-    protected static T Set<T>(T component, string field, object value)
-    {
-        typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
-        return component;
-    }
+    protected static T Set<T>(T component, string field, object value) => Scenes.Set(component, field, value);
 }
 
 public class ComponentTests : EngineTest

@@ -9,6 +9,8 @@ using Microsoft.AspNetCore.Builder;
 /// one added that takes several chunks, one deleted) and one security file.</summary>
 public sealed class ServerFixture : IDisposable
 {
+    /// <summary>Six chunks of the downloader.</summary>
+    public const int BigSize = 1536 * 1024;
     public readonly string Content = Directory.CreateTempSubdirectory("launcher-content").FullName;
     private readonly WebApplication server;
 
@@ -19,7 +21,7 @@ public sealed class ServerFixture : IDisposable
         Add("Builds/1.0/old.txt", "old");
         Add("Builds/1.1/game.sh", "#!/bin/sh\necho 1.1 > started.txt\n");
         Add("Builds/1.1/Data/a.txt", "a");
-        Add("Builds/1.1/Data/big.bin", new string('x', 600 * 1024));
+        Add("Builds/1.1/Data/big.bin", new string('x', BigSize));
         Add("Security/Launcher_Data/security.dat", "secure");
         server = UpdateServer.Start(Content, "http://127.0.0.1:0", 0);
         Url = server.Urls.First();

@@ -103,7 +103,7 @@ public class UpdateTests : EngineTest, IClassFixture<ServerFixture>
         Assert.False(File.Exists(Path.Combine(Install, "big.bin")));
         downloader.Resume();
         await download;
-        Assert.Equal(600 * 1024, new FileInfo(Path.Combine(Install, "big.bin")).Length);
+        Assert.Equal(ServerFixture.BigSize, new FileInfo(Path.Combine(Install, "big.bin")).Length);
         downloader.DownloadSpeedMeter.Tick();
         Assert.True(downloader.DownloadSpeedMeter.DownloadSpeed > 0);
 
@@ -119,7 +119,7 @@ public class UpdateTests : EngineTest, IClassFixture<ServerFixture>
     {
         var request = FunnyDownloaderHelper.GetRequest(server.Url + "/Builds/1.1/Data/big.bin", null, null);
         var response = FunnyDownloaderHelper.GetResponse(request);
-        Assert.Equal((600L * 1024, HttpStatusCode.OK), (response.ContentLength, response.StatusCode));
+        Assert.Equal(((long)ServerFixture.BigSize, HttpStatusCode.OK), (response.ContentLength, response.StatusCode));
         request.Abort();
         response.Close();
 
