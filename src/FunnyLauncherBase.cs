@@ -73,20 +73,27 @@ public abstract class FunnyLauncherBase : MonoBehaviour
     {
         ToPanel(panel => panel.SetLauncherProgressUpdate(true));
         ToPanel(panel => panel.ShowDownloadSpeed());
+        Exception failure = null;
         try
         {
             UpdateStarted();
             Context.Initialize();
             OnContextInitialize();
             Context.Runner.Run();
-            Data.StopTimer();
-            UpdateCompleted();
         }
         catch (Exception e)
         {
-            Data.StopTimer();
-            Context.Logger.Error(e, "The update failed.");
-            UpdateFailed(e);
+            failure = e;
+        }
+        Data.StopTimer();
+        if (null == failure)
+        {
+            UpdateCompleted();
+        }
+        else
+        {
+            Context.Logger.Error(failure, "The update failed.");
+            UpdateFailed(failure);
         }
         ToPanel(panel => panel.HideDownloadSpeed());
         ToPanel(panel => panel.SetLauncherProgressUpdate(false));

@@ -31,7 +31,7 @@ public class FunnyUpdatingContext
         Downloader = new FunnyChunkedDownloader(this);
     }
 
-    public FunnyLauncherSettings Settings { get; private set; }
+    public FunnyLauncherSettings Settings { get; }
     public FunnyUpdateRunner Runner { get; } = new FunnyUpdateRunner();
     public FunnyLogger Logger { get; } = new FunnyLogger();
     public IFileSystem FileSystem { get; } = new FileSystem();
