@@ -322,7 +322,7 @@ namespace UnityEngine
         /// <summary>Set by the host: the program's data folder.</summary>
         public static string dataPath { get; set; } = AppContext.BaseDirectory;
         public static string persistentDataPath { get; set; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Launcher");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Launcher");
         /// <summary>Set by Quit; the host's frame loop ends on it.</summary>
         public static bool quitRequested;
 

@@ -30,6 +30,7 @@ public abstract class EngineTest : IDisposable
     {
         SceneManager.LoadScene(0);
         PlayerLoop.RunFrame();
+        Directory.Delete(Application.persistentDataPath, true);
     }
 
     protected static T Set<T>(T component, string field, object value) => Scenes.Set(component, field, value);

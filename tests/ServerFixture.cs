@@ -50,5 +50,9 @@ public sealed class ServerFixture : IDisposable
         File.WriteAllText(file, text);
     }
 
-    public void Dispose() => server.DisposeAsync().AsTask().Wait();
+    public void Dispose()
+    {
+        server.DisposeAsync().AsTask().Wait();
+        Directory.Delete(Content, true);
+    }
 }

@@ -38,6 +38,7 @@ public static class UpdateServer
         builder.Logging.ClearProviders();
         var app = builder.Build();
         app.Urls.Add(url);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(computed, true);
         app.Use(async (context, next) =>
         {
             await Task.Delay(delayMs);
