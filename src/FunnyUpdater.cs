@@ -22,31 +22,31 @@ public class FunnyUpdater : IFunnyUpdateStep
         {
             return;
         }
+        var urls = patches.ConvertAll(context.Settings.GetRemotePatchUrl);
         context.StartStep(LauncherStepType.GameUpdaterDownload);
         context.Progress.ProcessedBytes = 0;
         context.Progress.TotalBytes = 0;
-        foreach (var patch in patches)
+        foreach (var url in urls)
         {
             // Only the length is read; the body is left unread.
-            var request = FunnyDownloaderHelper.GetRequest(context.Settings.GetRemotePatchUrl(patch), null, null);
+            var request = FunnyDownloaderHelper.GetRequest(url, null, null);
             using (var response = FunnyDownloaderHelper.GetResponse(request))
             {
                 context.Progress.TotalBytes += Math.Max(0, response.ContentLength);
                 request.Abort();
             }
         }
-        for (var i = 0; i < patches.Count; i++)
+        for (var i = 0; i < urls.Count; i++)
         {
-            var url = context.Settings.GetRemotePatchUrl(patches[i]);
-            context.ReportProgress("Download " + url, i + 1, patches.Count);
-            context.Downloader.Download(url, context.TempWorkspace);
+            context.ReportProgress("Download " + urls[i], i + 1, urls.Count);
+            context.Downloader.Download(urls[i], context.TempWorkspace);
         }
 
         context.StartStep(LauncherStepType.GameUpdaterInstall);
         for (var i = 0; i < patches.Count; i++)
         {
             var patch = patches[i];
-            var zipPath = Path.Combine(context.TempWorkspace, Path.GetFileName(context.Settings.GetRemotePatchUrl(patch)));
+            var zipPath = Path.Combine(context.TempWorkspace, Path.GetFileName(urls[i]));
             context.ReportProgress("Install " + zipPath, i + 1, patches.Count);
             using (var zip = ZipFile.OpenRead(zipPath))
             {
