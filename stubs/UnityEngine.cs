@@ -162,6 +162,7 @@ namespace UnityEngine
             List<string> due;
             lock (invokes)
             {
+                if (invokes.Count == 0) return;
                 invokes = invokes.Select(i => (i.method, i.time - deltaTime)).ToList();
                 due = invokes.Where(i => i.time <= 0).Select(i => i.method).ToList();
                 invokes.RemoveAll(i => i.time <= 0);
