@@ -228,8 +228,7 @@ namespace UnityEngine
             var now = clock.Elapsed.TotalSeconds;
             Time.deltaTime = (float)(now - lastFrame);
             lastFrame = now;
-            var behaviours = Active();
-            behaviours.ForEach(b => b.Wake());
+            Active().ForEach(b => b.Wake());
             foreach (var behaviour in Active().Where(b => !b.started))
             {
                 behaviour.started = true;

@@ -37,16 +37,7 @@ public class SceneTests : EngineTest, IClassFixture<ServerFixture>
 
     private static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
-    private void InstallBuild(string version)
-    {
-        foreach (var file in Directory.GetFiles(Path.Combine(server.Content, "Builds", version), "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(Install, Path.GetRelativePath(Path.Combine(server.Content, "Builds", version), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        File.WriteAllText(Path.Combine(Install, "version.txt"), version);
-    }
+    private void InstallBuild(string version) => server.InstallBuild(version, Install);
 
     [Theory]
     [InlineData(null)]

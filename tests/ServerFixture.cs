@@ -31,6 +31,19 @@ public sealed class ServerFixture : IDisposable
 
     public string Build(string version, string path) => Path.Combine(Content, "Builds", version, path);
 
+    /// <summary>Copies a whole build into the folder with its version file, as an install.</summary>
+    public void InstallBuild(string version, string root)
+    {
+        var build = Path.Combine(Content, "Builds", version);
+        foreach (var file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(root, Path.GetRelativePath(build, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        File.WriteAllText(Path.Combine(root, "version.txt"), version);
+    }
+
     public WebApplication StartSlow(int delayMs) => UpdateServer.Start(Content, "http://127.0.0.1:0", delayMs);
 
     /// <summary>A URL where nothing listens.</summary>

@@ -59,12 +59,7 @@ public class UpdateTests : EngineTest, IClassFixture<ServerFixture>
     public void UpdatePatchesAnInstalledOlderBuild()
     {
         var root = Path.Combine(Install, "game");
-        foreach (var file in new[] { "game.sh", "Data/a.txt", "old.txt" })
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, file)));
-            File.Copy(server.Build("1.0", file), Path.Combine(root, file));
-        }
-        File.WriteAllText(Path.Combine(root, "version.txt"), "1.0");
+        server.InstallBuild("1.0", root);
         var context = Prepare(root);
         Assert.Equal(new Version(1, 0), context.BuildDefinition.Version);
         context.Runner.Run();
