@@ -282,10 +282,9 @@ public class FunnySausageLauncher : FunnyLauncherBase
 
     protected override void OverrideSettings(FunnyLauncherSettings settings)
     {
-        var baseFolder = string.Empty;
         // Root is two folders above the data path, so the game is installed beside the launcher's
         // own folder.
-        baseFolder = Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName;
+        var baseFolder = Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName;
         
         setupPath = settings.RootPath = FilesManager.SanitizePath(baseFolder);
     }
@@ -391,9 +390,7 @@ public class FunnySausageLauncher : FunnyLauncherBase
 
         _alreadyTriggeredGameStart = true;
         
-        var appPath = GameExecutableExePath;
-        
-        ApplicationStarter.StartApplication(appPath, "");
+        ApplicationStarter.StartApplication(GameExecutableExePath, "");
         Application.Quit();
     }
 

@@ -62,15 +62,12 @@ public class FunnySausageSecurity : FunnyLauncherBase
 
     protected override void OverrideSettings(FunnyLauncherSettings settings)
     {
-        var updaterExe = string.Empty;
-        var baseFolder = string.Empty;
-        
-        updaterExe = Path.Combine(Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName, UpdaterPath);
-        baseFolder = Path.Combine(Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName);
+        var updaterFolder = Path.Combine(Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName, UpdaterPath);
+        var baseFolder = Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName;
         
         // RootPath is the UpdaterPath folder under the install root, while setupPath stays at the
         // root itself.
-        settings.RootPath = FilesManager.SanitizePath(updaterExe);
+        settings.RootPath = FilesManager.SanitizePath(updaterFolder);
         setupPath = FilesManager.SanitizePath(baseFolder);
     }
 
