@@ -87,7 +87,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
 
     private bool isShowProgressChange = false;
     private float showProgressValue;
-    private string showProgressPre;
+    private string showProgressPercentage;
     private bool isUpdateProgress = false;
     private bool showUpdateWarning = false;
     private ProgressType showProgressType = ProgressType.StepDetailCount;
@@ -192,7 +192,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
     /// </summary>
     private void InitDeviceId() {
 
-        string m_DeviceId = string.Empty;
+        string uuid = string.Empty;
         try {
             var p = new Process {
                 StartInfo =
@@ -216,7 +216,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
                 // as the value.
                 if (line.Length > 4 && line.Substring(0, 4).Equals("UUID")) {
                     p.StandardOutput.ReadLine();
-                    m_DeviceId = p.StandardOutput.ReadLine().Trim();
+                    uuid = p.StandardOutput.ReadLine().Trim();
                     break;
                 }
             }
@@ -228,7 +228,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
             }
         }
         
-        deviceId = GetMD5(m_DeviceId);
+        deviceId = GetMD5(uuid);
     }
 
     /// <summary>
@@ -279,7 +279,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
         }
         if (isShowProgressChange) {
             SetProgress(showProgressValue);
-            SetProgressPercentage(showProgressPre);
+            SetProgressPercentage(showProgressPercentage);
             isShowProgressChange = false;
         }
 
@@ -370,9 +370,9 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
             } else {
                 // Example: 30 of 120 MB gives 0.25 and "25%"; the percent is truncated, not
                 // rounded.
-                showProgressValue = (float)curSize / (float)totalSize;
+                showProgressValue = (float)curSize / totalSize;
             }
-            showProgressPre = string.Format("{0}%", (int)(showProgressValue * 100));
+            showProgressPercentage = string.Format("{0}%", (int)(showProgressValue * 100));
 
             isShowProgressChange = true;
         }
@@ -492,10 +492,10 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
         HideDownloadSpeed();
     }
 
-    public void ShowContinueBtn(System.Action onPlay) {
+    public void ShowContinueBtn(System.Action onContinue) {
         showBtnType = ShowBtnType.ContinueBtn;
 
-        onContinueCall = onPlay;
+        onContinueCall = onContinue;
     }
 
     private void OnContinueBtn() {
@@ -645,8 +645,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
         // changeLanguage holds the pending choice; it is applied only on confirm and only if it
         // differs.
         if (changeLanguage != Language.CurrentLanguage) {
-            int targetLanguage;
-            Language.ChangeLanguage(changeLanguage, out targetLanguage);
+            Language.ChangeLanguage(changeLanguage, out _);
         }
         OnCloseLanguageBtn();
     }
@@ -731,7 +730,7 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
             showStepDetail = "";
 
             showProgressValue = 0;
-            showProgressPre = "";
+            showProgressPercentage = "";
             isShowProgressChange = true;
         } else {
             showStepDetail = string.Format("({0}/{1})", detailCur, detailTotal);
@@ -743,9 +742,9 @@ public class LauncherPanel : MonoBehaviour, IEnhancedScrollerDelegate{
                     showProgressValue = 1f;
                 } else {
                     // Example: 3 of 12 steps gives 0.25 and "25%".
-                    showProgressValue = (float)detailCur / (float)detailTotal;
+                    showProgressValue = (float)detailCur / detailTotal;
                 }
-                showProgressPre = string.Format("{0}%", (int)(showProgressValue * 100));
+                showProgressPercentage = string.Format("{0}%", (int)(showProgressValue * 100));
 
                 isShowProgressChange = true;
             }
