@@ -24,7 +24,7 @@ public class TestDownLoad : MonoBehaviour
 
         Downloader = new FunnyChunkedDownloader(downloadContext);
 
-        // Runs on a thread-pool thread because Request1 waits for a network response, which would
+        // Runs on a thread-pool thread because RequestFromCdn waits for a network response, which would
         // stall frames if done in Start.
         Task.Run(() => { StartDownload(); });
     }
@@ -33,7 +33,7 @@ public class TestDownLoad : MonoBehaviour
     {
         for (int i = 0; i < 1; i++)
         {
-            Request1();
+            RequestFromCdn();
         }
         Debug.LogError("StartDownload Finish");
     }
@@ -42,68 +42,67 @@ public class TestDownLoad : MonoBehaviour
     {
         return Task.Run(() =>
         {
-            var path1 = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig/config.xml";
-            if (FileSystem.FileExists(path1))
+            var filePath = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig/config.xml";
+            if (FileSystem.FileExists(filePath))
             {
-                System.IO.File.Delete(path1);
+                System.IO.File.Delete(filePath);
             }
         });
     }
 
-    private Task Download1()
+    private Task DownloadFromCdn()
     {
         return Task.Run(() =>
         {
-            var path = "https://cdn.launcher-files.example/sausage_pc/Launcher/1.1/MonoBleedingEdge/etc/mono/mconfig/config.xml";
+            var url = "https://cdn.launcher-files.example/sausage_pc/Launcher/1.1/MonoBleedingEdge/etc/mono/mconfig/config.xml";
             var dirPath = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig";
-            var path1 = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig/config.xml";
-            // Any existing copy is removed first, so the file at path1 can only come from this
+            var filePath = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig/config.xml";
+            // Any existing copy is removed first, so the file at filePath can only come from this
             // download.
-            if (FileSystem.FileExists(path1))
+            if (FileSystem.FileExists(filePath))
             {
-                System.IO.File.Delete(path1);
+                System.IO.File.Delete(filePath);
             }
 
-            // Download takes the source URL and the target directory; path1 is the file inside
+            // Download takes the source URL and the target directory; filePath is the file inside
             // dirPath.
-            Downloader.Download(path, dirPath);
+            Downloader.Download(url, dirPath);
         });
     }
 
-    private Task Download2()
+    private Task DownloadFromTestServer()
     {
         return Task.Run(() =>
         {
-            var path = "http://s5.launcher-test.example:28080/Launcher/1.1/MonoBleedingEdge/etc/mono/mconfig/config.xml";
+            var url = "http://s5.launcher-test.example:28080/Launcher/1.1/MonoBleedingEdge/etc/mono/mconfig/config.xml";
             var dirPath = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig";
-            var path1 = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig/config.xml";
-            if (FileSystem.FileExists(path1))
+            var filePath = "D:/Project2018/Tools/PC/sausage-launcher/PATCHWorkspace/TestLauncher/SausageLauncher/MonoBleedingEdge/etc/mono/mconfig/config.xml";
+            if (FileSystem.FileExists(filePath))
             {
-                System.IO.File.Delete(path1);
+                System.IO.File.Delete(filePath);
             }
 
-            Downloader.Download(path, dirPath);
+            Downloader.Download(url, dirPath);
         });
     }
 
-    private void Request1()
+    private void RequestFromCdn()
     {
-        var path = "https://cdn.launcher-files.example/sausage_pc/Launcher/1.1/香肠派对登录器_Data/Managed/UnityEngine.AssetBundleModule.xml";
+        var url = "https://cdn.launcher-files.example/sausage_pc/Launcher/1.1/香肠派对登录器_Data/Managed/UnityEngine.AssetBundleModule.xml";
 
-        long length = -1;
-        var request = FunnyDownloaderHelper.GetRequest(path, null, null);
+        var request = FunnyDownloaderHelper.GetRequest(url, null, null);
 
         var response = FunnyDownloaderHelper.GetResponse(request);
         // ContentLength is -1 when the response carries no length header.
-        length = response.ContentLength;
+        var length = response.ContentLength;
 
         if (length < 0)
         {
-            Debug.LogErrorFormat("{0} : length - {1}, Status - {2}", path, length, response.StatusCode);
+            Debug.LogErrorFormat("{0} : length - {1}, Status - {2}", url, length, response.StatusCode);
         }
         else
         {
-            Debug.LogErrorFormat("{0} : length - {1}, Status - {2}", path, length, response.StatusCode);
+            Debug.LogErrorFormat("{0} : length - {1}, Status - {2}", url, length, response.StatusCode);
         }
 
         // Only the headers are needed here; aborting the request drops the body instead of reading
@@ -112,19 +111,18 @@ public class TestDownLoad : MonoBehaviour
         response.Close();
     }
 
-    private void Request2()
+    private void RequestFromTestServer()
     {
-        var path = "http://s5.launcher-test.example:28080/Launcher/1.1/MonoBleedingEdge/etc/mono/mconfig/config.xml";
+        var url = "http://s5.launcher-test.example:28080/Launcher/1.1/MonoBleedingEdge/etc/mono/mconfig/config.xml";
 
-        long length = -1;
-        var request = FunnyDownloaderHelper.GetRequest(path, null, null);
+        var request = FunnyDownloaderHelper.GetRequest(url, null, null);
 
         var response = FunnyDownloaderHelper.GetResponse(request);
-        length = response.ContentLength;
+        var length = response.ContentLength;
 
         if (length < 0)
         {
-            Debug.LogErrorFormat("{0} : length - {1}, Status - {2}", path, length, response.StatusCode);
+            Debug.LogErrorFormat("{0} : length - {1}, Status - {2}", url, length, response.StatusCode);
         }
     }
 }
