@@ -7,7 +7,7 @@ public class Language
     /// <summary>
     /// Key for the saved language choice in LocalSave.
     /// </summary>
-    private static string saveLanguageKey => $"SausageMan_LanguageType";
+    private static string saveLanguageKey => "SausageMan_LanguageType";
     public static LanguageType CurrentLanguage
     {
         get
