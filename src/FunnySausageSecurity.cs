@@ -62,8 +62,8 @@ public class FunnySausageSecurity : FunnyLauncherBase
 
     protected override void OverrideSettings(FunnyLauncherSettings settings)
     {
-        var updaterFolder = Path.Combine(Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName, UpdaterPath);
         var baseFolder = Directory.GetParent(Directory.GetParent(ApplicationInfo.DataPath).FullName).FullName;
+        var updaterFolder = Path.Combine(baseFolder, UpdaterPath);
         
         // RootPath is the UpdaterPath folder under the install root, while setupPath stays at the
         // root itself.
